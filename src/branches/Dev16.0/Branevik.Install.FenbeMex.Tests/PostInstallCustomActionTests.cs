@@ -8,7 +8,7 @@ namespace Branevik.Install.FenbeMex.Tests
 {
     public class PostInstallCustomActionTests
     {
-        private static readonly string wincomp = Helper.GetAppraiseDir() + @"\wincomp.ini";
+        private readonly string wincomp = Path.GetDirectoryName(typeof(Helper).Assembly.Location) + @"\wincomp.ini";
         private readonly string windir = Path.GetTempPath() + Path.GetRandomFileName();
 
         public PostInstallCustomActionTests()

@@ -41,7 +41,7 @@ namespace Branevik.Lib.Install
                 regSvr16.WaitForExit();
                 if (regSvr16.ExitCode != 0)
                 {
-                    throw new Exception("regsvr16.exe failed with exit code " + regSvr16.ExitCode + ".");
+                    throw new Exception("regsvr16.exe failed with exit code " + regSvr16.ExitCode);
                 }
             }
         }
