@@ -95,16 +95,16 @@ namespace Branevik.Install.FenbeMex
 
                 string appraiseDir = Helper.GetAppraiseDir();
                 string wcPathAppraise = string.Format(@"{0}\{1}", appraiseDir, "wincomp.ini");
-                string wcPathRaft = string.Format(@"{0}\{1}", appdir, "wincomp.ini");
+                string wcPathAppDir = string.Format(@"{0}\{1}", appdir, "wincomp.ini");
 
                 // Check path to wincomp.ini file in Appraise directory
                 // If it doesn't exist, copy the one from AppDir
                 // If that one doesn't exist, create an empty file as the new one
                 if (!File.Exists(wcPathAppraise))
                 {
-                    if (File.Exists(wcPathRaft))
+                    if (File.Exists(wcPathAppDir))
                     {
-                        File.Copy(wcPathRaft, wcPathAppraise, true);
+                        File.Copy(wcPathAppDir, wcPathAppraise, true);
                     }
                     else
                     {
