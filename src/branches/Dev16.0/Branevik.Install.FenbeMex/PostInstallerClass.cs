@@ -35,8 +35,7 @@ namespace Branevik.Install.FenbeMex
         {
             string traIniPath = Helper.GetTraIniPath();
             IniConfigManager traIniManager = new IniConfigManager(traIniPath);
-            string appDir = traIniManager.GetPrivateProfileString("Directories", "AppDir", @"C:\TRA");
-            return appDir;
+            return traIniManager.GetPrivateProfileString("Directories", "AppDir", @"C:\TRA");
         }
 
         private void WriteWinIniEntries()
